@@ -95,11 +95,11 @@ namespace EC2InitAgentSettingsUI
         public MainWindow()
         {
             InitializeComponent();
-            this.DataContext = this;
 			suffixes = new ObservableCollection<YamlDnsSuffix>();
             drives = new ObservableCollection<YamlInitializeVolumesInputsItems>();
             devices = utils.GetDevices();
             wallpaperInstanceTagOptions = utils.GetWallpaperInstanceTagOptions();
+            this.DataContext = this;
 
             // A missing agent ends the app with code 0, a missing config only warns, and a parse
             // failure ends it with code 1.
