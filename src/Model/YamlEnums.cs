@@ -27,7 +27,7 @@ namespace EC2InitAgentSettingsUI.Model
         public static readonly string UnattendFile = Path.Combine(UnattendPath, "unattend.xml");
         public static readonly string WallpaperInitialDirectory = "C:\\Windows\\Web\\Wallpaper";
 
-        public static readonly string DefaultWallpaperImage = Path.Combine(WallpaperInitialDirectory, "\\Windows\\img0.jpg");
+        public static readonly string DefaultWallpaperImage = Path.Combine(WallpaperInitialDirectory, "Windows\\img0.jpg");
         public static readonly string DefaultWallpaperImage_2008 = Path.Combine(WallpaperInitialDirectory, "server.jpg");
 
         /// <summary>
