@@ -431,10 +431,7 @@ namespace EC2InitAgentSettingsUI
             }
 
             // Blocks the UI thread until the reset finishes.
-            var process = RunEc2InitCommandAndWaitForExit("reset");
-
-            var stdErr = process.StandardError.ReadToEnd();
-            var stdOut = process.StandardOutput.ReadToEnd();
+            RunEc2InitCommandAndWaitForExit("reset", out string stdOut, out string stdErr);
 
             // Success is judged by the word "error" (any case) in either stream, not by the exit
             // code. On success the machine is shut down at once with a zero delay, and then the
@@ -482,21 +479,20 @@ namespace EC2InitAgentSettingsUI
             }
 
             // Here failure is judged only by the exit code; a zero code leaves the app as it is.
-            var process = RunEc2InitCommandAndWaitForExit("sysprep -s");
-            if (process.ExitCode != 0) {
+            if (RunEc2InitCommandAndWaitForExit("sysprep -s", out string stdOut, out string stdErr) != 0) {
                 MessageBox.Show(
                     "Error executing Sysprep: " +
-                    "Standard error: " +  process.StandardError.ReadToEnd() + "\n\n" +
-                    " Standard output: " + process.StandardOutput.ReadToEnd() + "\n\n",
+                    "Standard error: " +  stdErr + "\n\n" +
+                    " Standard output: " + stdOut + "\n\n",
                     Properties.Resources.Error);
             }
         }
 		
         /// <summary>
-        /// The streams are redirected so callers can read them after exit. The call waits on the
-        /// calling thread until the process ends.
+        /// Both streams are read while the command runs and handed back with its exit code. The
+        /// call waits on the calling thread until the process ends.
         /// </summary>
-        private Process RunEc2InitCommandAndWaitForExit(string arguments)
+        private int RunEc2InitCommandAndWaitForExit(string arguments, out string stdOut, out string stdErr)
         {
             System.Diagnostics.ProcessStartInfo processStartInfo =
                 new System.Diagnostics.ProcessStartInfo()
@@ -511,11 +507,17 @@ namespace EC2InitAgentSettingsUI
                     RedirectStandardError = true,
                 };
 
-            var process = new Process();
-            process.StartInfo = processStartInfo;
-            process.Start();
-            process.WaitForExit();
-            return process;
+            using (var process = new Process())
+            {
+                process.StartInfo = processStartInfo;
+                process.Start();
+                // stderr is read on another thread, so neither full pipe can block the command.
+                var stdErrTask = process.StandardError.ReadToEndAsync();
+                stdOut = process.StandardOutput.ReadToEnd();
+                stdErr = stdErrTask.Result;
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
     }
 }

@@ -291,6 +291,11 @@ namespace EC2InitAgentSettingsUI.Controller
 
             object data = stages.Find(x => x.stage == stagename.ToString()).tasks.Find(y => y.task == TasksEnum.Task.initializeVolume.ToString()).inputs;
 
+            if (data == null)
+            {
+                return;
+            }
+
             Type objectType = data.GetType();
             bool istypedictionary = objectType.IsGenericType && objectType.GetGenericTypeDefinition() == typeof(Dictionary<,>);
 
@@ -339,7 +344,7 @@ namespace EC2InitAgentSettingsUI.Controller
             Dictionary<object, object> dictionaryData = (Dictionary<object, object>)data;
 
             // Anything other than "all", including "default", is treated as a device list and
-            // reads the "devices" key, which must then exist.
+            // reads the "devices" key when there is one.
             string initialize = dictionaryData["initialize"].ToString();
 
             if (initialize == "all")
@@ -348,7 +353,7 @@ namespace EC2InitAgentSettingsUI.Controller
             }
             else
             {
-                object devices = dictionaryData["devices"];
+                dictionaryData.TryGetValue("devices", out object devices);
 
                 if(devices == null)
                 {

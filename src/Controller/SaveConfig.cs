@@ -247,16 +247,18 @@ namespace EC2InitAgentSettingsUI.Controller
             }
             else
             {
-                // With no radio button checked, the existing password entry is left as it is and
-                // this method returns without writing. The encrypted form needs both values to be
-                // non-empty.
+                // With no radio button checked, a loaded encrypted password is written back; it
+                // needs both values to be non-empty, else the existing entry is left as it is.
                 if (!String.IsNullOrEmpty(encryptedData) && !String.IsNullOrEmpty(decryptionKeyPath))
                 {
                     password["type"] = "encrypted";
                     password["encryptedData"] = encryptedData;
                     password["decryptionKeyPath"] = decryptionKeyPath;
                 }
-                return;
+                else
+                {
+                    return;
+                }
             }
             YamlTask yamlTask = stages.Find(x => x.stage == stagename.ToString()).tasks.Find(y => y.task == TasksEnum.Task.setAdminAccount.ToString());
             Dictionary<object, object> temp = (Dictionary<object, object>)yamlTask.inputs;

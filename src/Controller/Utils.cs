@@ -96,32 +96,36 @@ namespace EC2InitAgentSettingsUI.Controller
         // Runs the agent's validate command on the saved config; a non-zero exit shows its output.
         internal bool ValidConfig()
         {
-            Process process = RunAgent("validate");
-            if (process.ExitCode == 0)
+            if (RunAgent("validate", out string output) == 0)
             {
                 return true;
             }
-            System.Windows.MessageBox.Show(Resources.ValidationWarning + "\n\n" + process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd(), Resources.Warning);
+            System.Windows.MessageBox.Show(Resources.ValidationWarning + "\n\n" + output, Resources.Warning);
             return false;
         }
 
         // Has the agent encrypt the static password just written to the config file.
         internal void EncryptPassword()
         {
-            RunAgent("encrypt-password");
+            RunAgent("encrypt-password", out _);
         }
 
-        private Process RunAgent(string arguments)
+        // Both streams are read while the agent runs, so neither full pipe can block it.
+        private int RunAgent(string arguments, out string output)
         {
-            Process process = Process.Start(new ProcessStartInfo(Config.EC2InitExecutable, arguments)
+            using (Process process = Process.Start(new ProcessStartInfo(Config.EC2InitExecutable, arguments)
             {
                 CreateNoWindow = true,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
-            });
-            process.WaitForExit();
-            return process;
+            }))
+            {
+                var errors = process.StandardError.ReadToEndAsync();
+                output = process.StandardOutput.ReadToEnd() + errors.Result;
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
     }
 }
