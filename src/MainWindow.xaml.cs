@@ -69,6 +69,15 @@ namespace EC2InitAgentSettingsUI
 
             return result;
         }
+
+        // Dictionary entries, such as a task's inputs, are left out by the same rules; else the
+        // key is written and Enter drops its value.
+        public override bool EnterMapping(YamlDotNet.Serialization.IObjectDescriptor key, YamlDotNet.Serialization.IObjectDescriptor value, YamlDotNet.Core.IEmitter context)
+        {
+            if (value.Value == null || (value.Value is System.Collections.IEnumerable enumerable && !enumerable.GetEnumerator().MoveNext()))
+                return false;
+            return base.EnterMapping(key, value, context);
+        }
     }
 
     /// <summary>

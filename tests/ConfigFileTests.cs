@@ -119,7 +119,12 @@ namespace EC2InitAgentSettingsUI.Tests
             document.config.Add(new YamlStages
             {
                 stage = "postReady",
-                tasks = new List<YamlTask> { new YamlTask { task = "setHostName", inputs = new Dictionary<object, object> { { "hostName", "web1" }, { "reboot", true } } } }
+                tasks = new List<YamlTask>
+                {
+                    new YamlTask { task = "setHostName", inputs = new Dictionary<object, object> { { "hostName", "web1" }, { "reboot", true } } },
+                    // Empty or null entries read from a file are left out of the task's inputs.
+                    new YamlTask { task = "writeFile", inputs = new List<object> { new Dictionary<object, object> { { "destination", "C:\\empty.txt" }, { "content", "" }, { "frequency", null }, { "lines", new List<object>() } } } }
+                }
             });
             YamlDotNet.Serialization.ISerializer serializer = new YamlDotNet.Serialization.SerializerBuilder()
                     .WithEmissionPhaseObjectGraphVisitor(args => new YamlIEnumerableSkipEmptyObjectGraphVisitor(args.InnerVisitor))
@@ -129,7 +134,7 @@ namespace EC2InitAgentSettingsUI.Tests
 
             Assert.DoesNotContain("[]", yaml);
             Assert.DoesNotContain("{}", yaml);
-            Assert.Equal(2, yaml.Split(new[] { "inputs:" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(3, yaml.Split(new[] { "inputs:" }, StringSplitOptions.None).Length - 1);
             YamlDocument saved = utils.LoadConfig(Write("saved.yml", yaml));
             Assert.Equal("1.0", saved.version);
             Assert.Null(saved.config[0].tasks);
@@ -138,6 +143,7 @@ namespace EC2InitAgentSettingsUI.Tests
             Assert.Null(saved.config[1].tasks[1].inputs);
             Assert.Null(saved.config[1].tasks[2].inputs);
             Assert.Equal(new Dictionary<object, object> { { "hostName", "web1" }, { "reboot", "true" } }, Inputs(saved, "postReady", "setHostName"));
+            Assert.Equal(new List<object> { new Dictionary<object, object> { { "destination", "C:\\empty.txt" } } }, saved.config[2].tasks[1].inputs);
         }
 
         [Fact]

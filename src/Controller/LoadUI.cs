@@ -43,9 +43,9 @@ namespace EC2InitAgentSettingsUI.Controller
 
             Dictionary<object, object> dictionaryData = (Dictionary<object, object>)data;
 
-            // Compared as text, so only a lowercase "true" checks the box; "True" or "yes" leave
-            // it unchecked.
-            if (dictionaryData[inputname].ToString() == "true")
+            // Compared as text, so only a lowercase "true" checks the box; "True", "yes" or no
+            // such input leave it unchecked.
+            if (dictionaryData.ContainsKey(inputname) && dictionaryData[inputname].ToString() == "true")
                 checkboxname.IsChecked = true;
             else
                 checkboxname.IsChecked = false;    
