@@ -440,7 +440,7 @@ namespace EC2InitAgentSettingsUI
             }
 
             // Blocks the UI thread until the reset finishes.
-            RunEc2InitCommandAndWaitForExit("reset", out string stdOut, out string stdErr);
+            utils.RunEc2InitCommandAndWaitForExit("reset", out string stdOut, out string stdErr);
 
             // Success is judged by the word "error" (any case) in either stream, not by the exit
             // code. On success the machine is shut down at once with a zero delay, and then the
@@ -488,44 +488,12 @@ namespace EC2InitAgentSettingsUI
             }
 
             // Here failure is judged only by the exit code; a zero code leaves the app as it is.
-            if (RunEc2InitCommandAndWaitForExit("sysprep -s", out string stdOut, out string stdErr) != 0) {
+            if (utils.RunEc2InitCommandAndWaitForExit("sysprep -s", out string stdOut, out string stdErr) != 0) {
                 MessageBox.Show(
                     "Error executing Sysprep: " +
                     "Standard error: " +  stdErr + "\n\n" +
                     " Standard output: " + stdOut + "\n\n",
                     Properties.Resources.Error);
-            }
-        }
-		
-        /// <summary>
-        /// Both streams are read while the command runs and handed back with its exit code. The
-        /// call waits on the calling thread until the process ends.
-        /// </summary>
-        private int RunEc2InitCommandAndWaitForExit(string arguments, out string stdOut, out string stdErr)
-        {
-            System.Diagnostics.ProcessStartInfo processStartInfo =
-                new System.Diagnostics.ProcessStartInfo()
-                {
-                    CreateNoWindow = true,
-                    UseShellExecute = false,
-                    FileName = Path.Combine(
-                        Config.EC2InitPath,
-                        Config.EC2InitExecutable),
-                    Arguments = arguments,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                };
-
-            using (var process = new Process())
-            {
-                process.StartInfo = processStartInfo;
-                process.Start();
-                // stderr is read on another thread, so neither full pipe can block the command.
-                var stdErrTask = process.StandardError.ReadToEndAsync();
-                stdOut = process.StandardOutput.ReadToEnd();
-                stdErr = stdErrTask.Result;
-                process.WaitForExit();
-                return process.ExitCode;
             }
         }
     }

@@ -96,33 +96,47 @@ namespace EC2InitAgentSettingsUI.Controller
         // Runs the agent's validate command on the saved config; a non-zero exit shows its output.
         internal bool ValidConfig()
         {
-            if (RunAgent("validate", out string output) == 0)
+            if (RunEc2InitCommandAndWaitForExit("validate", out string stdOut, out string stdErr) == 0)
             {
                 return true;
             }
-            System.Windows.MessageBox.Show(Resources.ValidationWarning + "\n\n" + output, Resources.Warning);
+            System.Windows.MessageBox.Show(Resources.ValidationWarning + "\n\n" + stdOut + stdErr, Resources.Warning);
             return false;
         }
 
         // Has the agent encrypt the static password just written to the config file.
         internal void EncryptPassword()
         {
-            RunAgent("encrypt-password", out _);
+            RunEc2InitCommandAndWaitForExit("encrypt-password", out _, out _);
         }
 
-        // Both streams are read while the agent runs, so neither full pipe can block it.
-        private int RunAgent(string arguments, out string output)
+        /// <summary>
+        /// Both streams are read while the command runs and handed back with its exit code. The
+        /// call waits on the calling thread until the process ends.
+        /// </summary>
+        internal int RunEc2InitCommandAndWaitForExit(string arguments, out string stdOut, out string stdErr)
         {
-            using (Process process = Process.Start(new ProcessStartInfo(Config.EC2InitExecutable, arguments)
+            System.Diagnostics.ProcessStartInfo processStartInfo =
+                new System.Diagnostics.ProcessStartInfo()
+                {
+                    CreateNoWindow = true,
+                    UseShellExecute = false,
+                    FileName = Path.Combine(
+                        Config.EC2InitPath,
+                        Config.EC2InitExecutable),
+                    Arguments = arguments,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                };
+
+            using (var process = new Process())
             {
-                CreateNoWindow = true,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            }))
-            {
-                var errors = process.StandardError.ReadToEndAsync();
-                output = process.StandardOutput.ReadToEnd() + errors.Result;
+                process.StartInfo = processStartInfo;
+                process.Start();
+                // stderr is read on another thread, so neither full pipe can block the command.
+                var stdErrTask = process.StandardError.ReadToEndAsync();
+                stdOut = process.StandardOutput.ReadToEnd();
+                stdErr = stdErrTask.Result;
                 process.WaitForExit();
                 return process.ExitCode;
             }
